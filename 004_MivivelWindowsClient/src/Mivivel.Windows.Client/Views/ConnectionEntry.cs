@@ -1,0 +1,8 @@
+namespace Mivivel.Windows.Client.Views
+{
+    public class ConnectionEntry
+    {
+        public string Name { get; set; }
+        public string Addr { get; set; }
+    }
+}
