@@ -11,8 +11,6 @@ namespace Mivivel.Windows.Client.Communication
     using Mivivel.Shared.Parser;
     using Mivivel.Windows.Client.Misc;
 
-    using Microsoft.Practices.Unity;
-
     /// <summary>
     /// Defines the xport TCP connection.
     /// </summary>

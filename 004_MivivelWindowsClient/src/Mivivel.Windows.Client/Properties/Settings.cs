@@ -1,0 +1,25 @@
+using System.Configuration;
+
+namespace Mivivel.Windows.Client.Properties
+{
+    internal sealed class Settings : ApplicationSettingsBase
+    {
+        private static readonly Settings defaultInstance = (Settings)Synchronized(new Settings());
+
+        public static Settings Default
+        {
+            get { return defaultInstance; }
+        }
+
+        /// <summary>
+        /// The saved connections, name=host:port separated by commas.
+        /// </summary>
+        [UserScopedSetting]
+        [DefaultSettingValue("Lokal=127.0.0.1:10001")]
+        public string IpAddressList
+        {
+            get { return (string)this["IpAddressList"]; }
+            set { this["IpAddressList"] = value; }
+        }
+    }
+}
