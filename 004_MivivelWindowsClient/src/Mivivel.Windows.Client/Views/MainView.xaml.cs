@@ -603,6 +603,8 @@ namespace Mivivel.Windows.Client.Views
 			dto.Kirkenavn105 = ViewModel.ConfigurationData.KirkeNavn;
 			dto.HeatingTime = heatingTime;
 			dto.BufferTime = bufferTime;
+			dto.AppletVersionMajor = AppConfig.AppletVersionMajor;
+			dto.AppletVersionMinor = AppConfig.AppletVersionMinor;
 
 			if (xportConnection.InterfaceVersion == 13 || xportConnection.InterfaceVersion == 14)
 			{
