@@ -175,6 +175,9 @@ namespace Mivivel.Tests
         public void SavedConfigurationComesBack(byte icd)
         {
             Connect(icd);
+            // read as MainView reads it: 207 after 205 leaves DisplaySelection at 0 on the connection
+            byte displaySelection = 0;
+            connection.Konfiguration += (sender, args) => displaySelection = connection.DisplaySelection;
 
             Save(105, new XportCreatableValuesDto
             {
@@ -191,7 +194,10 @@ namespace Mivivel.Tests
             else
                 Assert.Equal(new byte[] { 30, 7, 8, 9, 1 }, new[] { connection.PulseLength, connection.PulseHighTime, connection.PulseCountLow1, connection.PulseCountLow2, connection.UseExternalCalendar });
             if (icd == 16)
-                Assert.Equal(new byte[] { 3, 0, 1 }, new[] { connection.PulseCountPlanovn, connection.VentilationEnabled, connection.DisplaySelection });
+            {
+                WaitFor(() => displaySelection == 1);
+                Assert.Equal(new byte[] { 3, 0 }, new[] { connection.PulseCountPlanovn, connection.VentilationEnabled });
+            }
         }
 
         [Fact]
