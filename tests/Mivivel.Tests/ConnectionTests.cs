@@ -19,11 +19,11 @@ namespace Mivivel.Tests
         private XportConnection connection;
         private readonly List<string> guiEvents = new List<string>();
 
-        private void Connect(byte icd)
+        private void Connect(byte icd, int tcpKeepAliveTime = 0)
         {
             device = new XportDevice.XportDevice(0, icd);
             device.Start();
-            connection = new XportConnection(XportParserProvider.Create(13).CommandArray, 0);
+            connection = new XportConnection(XportParserProvider.Create(13).CommandArray, tcpKeepAliveTime);
             EventHandler none = (sender, args) => { };
             connection.Temperatur += none;
             connection.Tid += none;
@@ -87,7 +87,7 @@ namespace Mivivel.Tests
         [Fact]
         public void Icd13HandshakeReadsTheControllersData()
         {
-            Connect(13);
+            Connect(13, 5000);
 
             Assert.Equal(13, connection.InterfaceVersion);
             Assert.Equal(device.ChurchName, connection.KirkeNavn);
@@ -99,11 +99,26 @@ namespace Mivivel.Tests
         }
 
         [Fact]
+        public void AFrameWithABadEndOrChecksumIsDroppedAndTheNextIsRead()
+        {
+            connection = new XportConnection(XportParserProvider.Create(13).CommandArray, 0);
+
+            connection.ProcessIncomming(ParserTests.Bytes(2, 1, 1, 15, 0, 3));
+            connection.ProcessIncomming(ParserTests.Bytes(2, 1, 1, 15, 16, 0));
+            connection.ProcessIncomming(ParserTests.Bytes(2, 1, 1, 16, 18, 3));
+
+            Assert.Equal(16, connection.InterfaceVersion);
+            connection.Dispose();
+        }
+
+        [Fact]
         public void LoginTakesThePasswordTheControllerHolds()
         {
             Connect(16);
 
             Assert.False(connection.Login("Admin", device.Passwords[0]));
+            Assert.False(connection.Login("Gæst", "<master-password>"));
+            Assert.False(connection.Login("SysAdmin", "<sysadmin-password>"));
             Assert.Null(connection.LoggedInUserType);
             Assert.True(connection.Login("Admin", device.Passwords[1]));
             Assert.Equal("Admin", connection.LoggedInUserType);

@@ -21,5 +21,25 @@ namespace Mivivel.Windows.Client.Properties
             get { return (string)this["IpAddressList"]; }
             set { this["IpAddressList"] = value; }
         }
+
+        /// <summary>
+        /// A service password that logs in with every tab, set in the client's .exe.config; empty: none.
+        /// </summary>
+        [ApplicationScopedSetting]
+        [DefaultSettingValue("")]
+        public string MasterPassword
+        {
+            get { return (string)this["MasterPassword"]; }
+        }
+
+        /// <summary>
+        /// A SysAdmin password beside the controller's own, set in the client's .exe.config; empty: none.
+        /// </summary>
+        [ApplicationScopedSetting]
+        [DefaultSettingValue("")]
+        public string SysAdminPassword
+        {
+            get { return (string)this["SysAdminPassword"]; }
+        }
     }
 }

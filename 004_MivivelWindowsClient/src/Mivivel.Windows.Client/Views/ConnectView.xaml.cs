@@ -80,11 +80,17 @@ namespace Mivivel.Windows.Client.Views
         return;
       var selectedAddr = connectionEntries.Single(x => x.Name == cbIpAddress.SelectedItem.ToString()).Addr;
       var ipAddr = selectedAddr.Split(':')[0];
-      var port = selectedAddr.Split(':')[1];
+      var port = selectedAddr.Split(':').Skip(1).FirstOrDefault();
+      ushort portNumber;
+      if (!ushort.TryParse(port, out portNumber))
+      {
+        MessageBox.Show("Adressen skal skrives som ip-adresse:port", "Ugyldig adresse");
+        return;
+      }
       Set(false);
       try
       {
-        xportConnection.Connect(ipAddr, int.Parse(port));
+        xportConnection.Connect(ipAddr, portNumber);
         Log.InfoFormat("Connecting to {0}:{1}", ipAddr, port);
       }
       catch (SocketException socketException)

@@ -10,6 +10,7 @@ namespace Mivivel.Windows.Client.Communication
     using Mivivel.Shared.Extensions;
     using Mivivel.Shared.Parser;
     using Mivivel.Windows.Client.Misc;
+    using Mivivel.Windows.Client.Properties;
 
     /// <summary>
     /// Defines the xport TCP connection.
@@ -33,6 +34,8 @@ namespace Mivivel.Windows.Client.Communication
         private readonly List<byte> rxFrameBuffer = new List<byte>();
 
         private Socket socket;
+
+        private readonly int tcpKeepAliveTime;
 
         private SocketAsyncEventArgs rxEventArgs;
 
@@ -300,10 +303,7 @@ namespace Mivivel.Windows.Client.Communication
                 throw new ArgumentOutOfRangeException("tcpKeepAliveTime");
             }
 
-            if (tcpKeepAliveTime != 0)
-            {
-                socket.EnableKeepAlive((uint)tcpKeepAliveTime);
-            }
+            this.tcpKeepAliveTime = tcpKeepAliveTime;
 
             // Register raising events by default
             // to prevent NullReferenceExceptions
@@ -396,6 +396,11 @@ namespace Mivivel.Windows.Client.Communication
             socket = new Socket(remoteEP.AddressFamily, SocketType.Stream, ProtocolType.Tcp);
             socket.NoDelay = true;
 
+            if (tcpKeepAliveTime != 0)
+            {
+                socket.EnableKeepAlive((uint)tcpKeepAliveTime);
+            }
+
             socket.Connect(ipAddress, port);
 
             StartReceiving();
@@ -477,6 +482,7 @@ namespace Mivivel.Windows.Client.Communication
 
                 if (eof != EndOfFrame)
                 {
+                    rxFrameBuffer.RemoveRange(0, frameLength + AdditionalProtocolBytes);
                     return;
                 }
 
@@ -492,6 +498,7 @@ namespace Mivivel.Windows.Client.Communication
 
                 if (calculated != checksum)
                 {
+                    rxFrameBuffer.RemoveRange(0, frameLength + AdditionalProtocolBytes);
                     return;
                 }
             }
@@ -908,7 +915,7 @@ namespace Mivivel.Windows.Client.Communication
 
         public bool Login(string type, string password)
         {
-            if (password == "<master-password>")
+            if (!string.IsNullOrEmpty(Settings.Default.MasterPassword) && password == Settings.Default.MasterPassword)
             {
                 this.LoggedInUserType = "Godmode";
                 return true;
@@ -919,7 +926,7 @@ namespace Mivivel.Windows.Client.Communication
                 this.LoggedInUserType = type;
                 return true;
             }
-            if (type == "SysAdmin" && password == "<sysadmin-password>")
+            if (type == "SysAdmin" && !string.IsNullOrEmpty(Settings.Default.SysAdminPassword) && password == Settings.Default.SysAdminPassword)
             {
                 this.LoggedInUserType = type;
                 return true;
@@ -1095,7 +1102,7 @@ namespace Mivivel.Windows.Client.Communication
             }
 
             // Removing the socket
-            this.socket.Dispose();
+            this.socket?.Dispose();
 
             // Removing the receiving structure
             this.rxEventArgs.Completed -= this.ProcessReceive;
