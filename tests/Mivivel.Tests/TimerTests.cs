@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using Mivivel.Shared.Mvvm.Models;
+using Mivivel.Shared.Parser;
 using Xunit;
 
 namespace Mivivel.Tests
@@ -22,6 +23,10 @@ namespace Mivivel.Tests
             Assert.Equal("Torsdag", item.DisplayDayName);
             Assert.Equal("12:45", item.FriendlyStopTime);
             Assert.Equal(data, item.Encode());
+            var element = new ProgramElement();
+            element.Decode(data);
+            Assert.Equal(new[] { 2026, 12, 24 }, new[] { element.Year, element.Month, element.Day });
+            Assert.Equal(data, element.Encode());
             Assert.Throws<Exception>(() => item.Decode(new byte[7]));
         }
 
@@ -32,6 +37,9 @@ namespace Mivivel.Tests
             item.Decode(new byte[8]);
             Assert.False(item.DisplayState);
             Assert.Equal(ParserTests.Bytes(0, 0, 0, 0, 0, 1, 0, 70), item.Encode());
+            var element = new ProgramElement();
+            element.Decode(new byte[8]);
+            Assert.Equal(ParserTests.Bytes(0, 0, 0, 0, 0, 1, 0, 70), element.Encode());
         }
 
         [Fact]

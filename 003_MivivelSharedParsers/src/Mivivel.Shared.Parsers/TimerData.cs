@@ -59,6 +59,9 @@ namespace Mivivel.Shared.Parser
             StartMinList = CreateInterval(0, 60);
             StopHourList = CreateInterval(0, 24);
             StopMinList = CreateInterval(0, 60);
+            Year = 1970;
+            Month = 1;
+            Day = 1;
         }
 
         public byte[] Encode()
@@ -107,9 +110,9 @@ namespace Mivivel.Shared.Parser
                 index++;
                 Day = arr[index++];
 
-                Month = arr[index++];
+                Month = arr[index++] + 1;
 
-                Year = arr[index];
+                Year = arr[index] - 100 + 2000;
             }
         }
 
