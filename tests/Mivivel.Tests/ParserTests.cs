@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
+using Mivivel.Shared.Extensions;
 using Mivivel.Shared.Parser;
 using Xunit;
 
@@ -104,6 +105,16 @@ namespace Mivivel.Tests
             Assert.Equal(0xC3, Parse(15, 202, Bytes(0xC3)).StatusByte);
             var result = Parse(16, 202, Bytes(0xC3, 1, 5));
             Assert.Equal(new byte[] { 0xC3, 1, 5 }, new[] { result.StatusByte, result.SystemModeEnable, result.SystemMode });
+        }
+
+        [Fact]
+        public void StatusBitsAreSetAndCleared()
+        {
+            byte status = 0x81;
+            status.SetBitTrue(5);
+            Assert.Equal(0xA1, status);
+            status.SetBitFalse(7);
+            Assert.Equal(0x21, status);
         }
 
         [Fact]

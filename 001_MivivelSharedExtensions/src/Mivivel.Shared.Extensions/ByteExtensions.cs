@@ -13,13 +13,13 @@ namespace Mivivel.Shared.Extensions
             return (register & bit) == bit;
         }
 
-        public static void SetBitTrue(this byte b, int bitNumber)
+        public static void SetBitTrue(ref this byte b, int bitNumber)
         {
             byte mask = (byte)(1 << bitNumber);
             b |= mask;
         }
 
-        public static void SetBitFalse(this byte b, int bitNumber)
+        public static void SetBitFalse(ref this byte b, int bitNumber)
         {
             byte mask = (byte)(1 << bitNumber);
             b &= (byte)~mask;
