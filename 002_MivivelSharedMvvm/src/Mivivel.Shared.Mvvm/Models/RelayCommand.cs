@@ -16,6 +16,15 @@ namespace Mivivel.Shared.Mvvm.Models
 
         public event EventHandler CanExecuteChanged;
 
+        /// <summary>
+        /// Tells bound controls to ask CanExecute again, after state that the predicate reads has changed.
+        /// </summary>
+        public void RaiseCanExecuteChanged()
+        {
+            if (CanExecuteChanged != null)
+                CanExecuteChanged(this, EventArgs.Empty);
+        }
+
         public bool CanExecute(object parameter)
         {
             return canExecute(parameter);
