@@ -90,8 +90,8 @@ namespace Mivivel.Shared.Parser
         {
             var result = new List<byte> { 0x01 };
 
-            var ordererdList = values.TimerEntries.OrderBy(x => x.Id).Take(5).ToList();
-            foreach (var singleTimer in ordererdList)
+            var orderedList = values.TimerEntries.OrderBy(x => x.Id).Take(5).ToList();
+            foreach (var singleTimer in orderedList)
             {
                 result.AddRange(singleTimer.Data);
             }
@@ -144,8 +144,8 @@ namespace Mivivel.Shared.Parser
         {
             var result = new List<byte> { 0x01 };
 
-            var ordererdList = values.TimerEntries.OrderBy(x => x.Id).Skip(5).Take(4).ToList();
-            foreach (var singleTimer in ordererdList)
+            var orderedList = values.TimerEntries.OrderBy(x => x.Id).Skip(5).Take(4).ToList();
+            foreach (var singleTimer in orderedList)
             {
                 result.AddRange(singleTimer.Data);
             }
@@ -189,33 +189,33 @@ namespace Mivivel.Shared.Parser
 			var tvalue = new byte[2];
 			Array.Copy(arr, 0, tvalue, 0, 2);
 			tvalue.ReverseArray();
-            ushort x = BitConverter.ToUInt16(tvalue, 0);
+            ushort temperaturSkib = BitConverter.ToUInt16(tvalue, 0);
 
 			tvalue = new byte[2];
 			Array.Copy(arr, 2, tvalue, 0, 2);
 			tvalue.ReverseArray();
-            ushort y = BitConverter.ToUInt16(tvalue, 0);
+            ushort temperaturKor = BitConverter.ToUInt16(tvalue, 0);
 
 			tvalue = new byte[2];
 			Array.Copy(arr, 4, tvalue, 0, 2);
 			tvalue.ReverseArray();
-            ushort z = BitConverter.ToUInt16(tvalue, 0);
+            ushort temperaturOrgel = BitConverter.ToUInt16(tvalue, 0);
 
 			tvalue = new byte[2];
 			Array.Copy(arr, 6, tvalue, 0, 2);
 			tvalue.ReverseArray();
-            ushort xx = BitConverter.ToUInt16(tvalue, 0);
+            ushort temperaturVåbenhus = BitConverter.ToUInt16(tvalue, 0);
 
 			tvalue = new byte[2];
 			Array.Copy(arr, 8, tvalue, 0, 2);
 			tvalue.ReverseArray();
-            ushort zz = BitConverter.ToUInt16(tvalue, 0);
+            ushort temperaturPlanovne = BitConverter.ToUInt16(tvalue, 0);
 
-			result.TemperaturSkib = x;
-			result.TemperaturKor = y;
-			result.TemperaturOrgel = z;
-			result.TemperaturVåbenhus = xx;
-			result.TemperaturPlanovne = zz;
+			result.TemperaturSkib = temperaturSkib;
+			result.TemperaturKor = temperaturKor;
+			result.TemperaturOrgel = temperaturOrgel;
+			result.TemperaturVåbenhus = temperaturVåbenhus;
+			result.TemperaturPlanovne = temperaturPlanovne;
 
             result.Fugtighed = arr[10];
             result.TermostatSkib = arr[11];
@@ -271,19 +271,19 @@ namespace Mivivel.Shared.Parser
         {
             var result = new XportParsableValuesDto();
 
-            const int skip11 = 24;
+            const int kirkenavnMaxChars = 24;
 
-            result.KirkeNavn = CodePage865.Decode(arr, 0, skip11).Replace("*", " ").TrimEnd();
-            result.HeatingTime = arr[skip11 + 0];
+            result.KirkeNavn = CodePage865.Decode(arr, 0, kirkenavnMaxChars).Replace("*", " ").TrimEnd();
+            result.HeatingTime = arr[kirkenavnMaxChars + 0];
             result.BufferTime = 120;
-            result.PulseCountHigh = arr[skip11 + 1];
-            result.PulseCountLow = arr[skip11 + 2];
-            result.ControllerVersionMajor = arr[skip11 + 3];
-            result.ControllerVersionMinor = arr[skip11 + 4];
-            result.DisplayVersionMajor = arr[skip11 + 5];
-            result.DisplayVersionMinor = arr[skip11 + 6];
+            result.PulseCountHigh = arr[kirkenavnMaxChars + 1];
+            result.PulseCountLow = arr[kirkenavnMaxChars + 2];
+            result.ControllerVersionMajor = arr[kirkenavnMaxChars + 3];
+            result.ControllerVersionMinor = arr[kirkenavnMaxChars + 4];
+            result.DisplayVersionMajor = arr[kirkenavnMaxChars + 5];
+            result.DisplayVersionMinor = arr[kirkenavnMaxChars + 6];
             result.ControllerType = "Ukendt";
-            result.Mode = arr[skip11 + 7];
+            result.Mode = arr[kirkenavnMaxChars + 7];
             return result;
         }
 

@@ -135,26 +135,26 @@ namespace Mivivel.Shared.Parser
                     .ToArray();
 
             var list = new List<byte> {(byte) 0x01};
-            var p1 = new byte[12];
-            p1.ZeroWith(0x2A);
-            Array.Copy(passwordSysAdmin, p1, passwordSysAdmin.Length);
+            var paddedSysAdmin = new byte[12];
+            paddedSysAdmin.ZeroWith(0x2A);
+            Array.Copy(passwordSysAdmin, paddedSysAdmin, passwordSysAdmin.Length);
 
-            var p2 = new byte[12];
-            p2.ZeroWith(0x2A);
-            Array.Copy(passwordAdmin, p2, passwordAdmin.Length);
+            var paddedAdmin = new byte[12];
+            paddedAdmin.ZeroWith(0x2A);
+            Array.Copy(passwordAdmin, paddedAdmin, passwordAdmin.Length);
 
-            var p3 = new byte[12];
-            p3.ZeroWith(0x2A);
-            Array.Copy(passwordOrganist, p3, passwordOrganist.Length);
+            var paddedOrganist = new byte[12];
+            paddedOrganist.ZeroWith(0x2A);
+            Array.Copy(passwordOrganist, paddedOrganist, passwordOrganist.Length);
 
-            var p4 = new byte[12];
-            p4.ZeroWith(0x2A);
-            Array.Copy(passwordGæst, p4, passwordGæst.Length);
+            var paddedGæst = new byte[12];
+            paddedGæst.ZeroWith(0x2A);
+            Array.Copy(passwordGæst, paddedGæst, passwordGæst.Length);
 
-            list.AddRange(p1);
-            list.AddRange(p2);
-            list.AddRange(p3);
-            list.AddRange(p4);
+            list.AddRange(paddedSysAdmin);
+            list.AddRange(paddedAdmin);
+            list.AddRange(paddedOrganist);
+            list.AddRange(paddedGæst);
 
             return list.ToArray();
         }
@@ -294,9 +294,9 @@ namespace Mivivel.Shared.Parser
             value.TimerDataEntries = new List<TimerData>();
             for (int i = 0; i <= 4; i++)
             {
-                var q = arr.ToList().Skip(8*i).Take(8);
+                var data = arr.ToList().Skip(8*i).Take(8);
                 var t = new TimerData() {Id = i};
-                t.Data = q.ToArray();
+                t.Data = data.ToArray();
                 value.TimerDataEntries.Add(t);
             }
             return value;
@@ -318,24 +318,24 @@ namespace Mivivel.Shared.Parser
         private static XportParsableValuesDto Parse205WriteConfiguration(byte[] arr)
         {
             var value = new XportParsableValuesDto();
-            var k = 24;
-            value.KirkeNavn = CodePage865.Decode(arr, 0, k).Replace("*", " ").TrimEnd();
-            value.HeatingTime = arr[k++];
-            value.BufferTime = arr[k++];
-            value.PulseLength = arr[k++];
-            value.PulseHighTime = arr[k++];
-            value.PulseCountLow1 = arr[k++];
-            value.PulseCountLow2 = arr[k++];
-            value.UseExternalCalendar = arr[k++];
-            value.ControllerVersionMajor = arr[k++];
-            value.ControllerVersionMinor = arr[k++];
-            value.DisplayVersionMajor = arr[k++];
-            value.DisplayVersionMinor = arr[k++];
-            var buffer = new[] {arr[k++], arr[k++]};
+            var offset = 24;
+            value.KirkeNavn = CodePage865.Decode(arr, 0, offset).Replace("*", " ").TrimEnd();
+            value.HeatingTime = arr[offset++];
+            value.BufferTime = arr[offset++];
+            value.PulseLength = arr[offset++];
+            value.PulseHighTime = arr[offset++];
+            value.PulseCountLow1 = arr[offset++];
+            value.PulseCountLow2 = arr[offset++];
+            value.UseExternalCalendar = arr[offset++];
+            value.ControllerVersionMajor = arr[offset++];
+            value.ControllerVersionMinor = arr[offset++];
+            value.DisplayVersionMajor = arr[offset++];
+            value.DisplayVersionMinor = arr[offset++];
+            var buffer = new[] {arr[offset++], arr[offset++]};
             buffer.ReverseArray();
             var controllerType = BitConverter.ToUInt16(buffer, 0);
             value.ControllerType = $"{controllerType:D4}";
-            value.Mode = arr[k];
+            value.Mode = arr[offset];
             return value;
         }
 
@@ -346,9 +346,9 @@ namespace Mivivel.Shared.Parser
             value.TimerDataEntries = new List<TimerData>();
             for (int i = 0; i <= 3; i++)
             {
-                var q = arr.ToList().Skip(8*i).Take(8);
+                var data = arr.ToList().Skip(8*i).Take(8);
                 var t = new TimerData() {Id = i + 5};
-                t.Data = q.ToArray();
+                t.Data = data.ToArray();
                 value.TimerDataEntries.Add(t);
             }
             return value;

@@ -6,7 +6,7 @@ namespace Mivivel.Shared.Validation
 	public static class ValueValidation
 	{
 		private const string ValidationErrorTextBlank = "Blank/tom indtastning ikke tilladt.";
-		private const string ValidationErrorIlligalChars = "Indeholder ulovlige tegn.";
+		private const string ValidationErrorIllegalChars = "Indeholder ulovlige tegn.";
 		private const string ValidationErrorStringTooLong = "For mange karaktere i tekst.";
 		private const string ValidationErrorNotANumber = "Kun tal er tilladt";
 		private const string ValidationErrorInvalidRangeByte = "Kun tal mellem 0 og 255 er tilladt";
@@ -20,7 +20,7 @@ namespace Mivivel.Shared.Validation
 
 			if (!IsAscii(value))
 			{
-				return new ValueValidationResult(false, ValidationErrorIlligalChars);
+				return new ValueValidationResult(false, ValidationErrorIllegalChars);
 			}
 
 			int byteCount = CodePage865.GetByteCount(value);
@@ -41,7 +41,7 @@ namespace Mivivel.Shared.Validation
 
 			if (!IsAscii(value))
 			{
-				return new ValueValidationResult(false, ValidationErrorIlligalChars);
+				return new ValueValidationResult(false, ValidationErrorIllegalChars);
 			}
 
 			int byteCount = CodePage865.GetByteCount(value);
@@ -71,8 +71,8 @@ namespace Mivivel.Shared.Validation
 				return new ValueValidationResult(false, ValidationErrorNotANumber);
 			}
 
-			byte brightnessValue = 0;
-			if (!Byte.TryParse(value, out brightnessValue))
+			byte byteValue = 0;
+			if (!Byte.TryParse(value, out byteValue))
 			{
 				return new ValueValidationResult(false, ValidationErrorInvalidRangeByte);
 			}
@@ -110,13 +110,13 @@ namespace Mivivel.Shared.Validation
 				return new ValueValidationResult(false, ValidationErrorNotANumber);
 			}
 
-			byte brightnessValue = 0;
-			if (!Byte.TryParse(value, out brightnessValue))
+			byte byteValue = 0;
+			if (!Byte.TryParse(value, out byteValue))
 			{
 				return new ValueValidationResult(false, ValidationErrorInvalidRangeByte);
 			}
 
-			if (brightnessValue == 0)
+			if (byteValue == 0)
 			{
 				return new ValueValidationResult(false, ValidationErrorInvalidRangeByte);
 			}

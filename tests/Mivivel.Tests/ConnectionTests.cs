@@ -81,7 +81,7 @@ namespace Mivivel.Tests
             Assert.Equal(device.Timers[1], connection.TimerList[1].Data);
             WaitFor(() => connection.SensorType == "2102");
             Assert.Equal("2100", connection.ControllerType);
-            Assert.Equal(device.ControllerVersionMinor, connection.ControllerRevivsion);
+            Assert.Equal(device.ControllerVersionMinor, connection.ControllerRevision);
         }
 
         [Fact]

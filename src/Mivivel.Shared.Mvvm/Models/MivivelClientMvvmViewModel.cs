@@ -186,11 +186,11 @@ namespace Mivivel.Shared.Mvvm.Models
         private void PopulateConfigurationData(ConfigurationData configurationData)
         {
             var data = configurationData;
-            List<ComboBoxDisplayItem> dplvaList = new List<ComboBoxDisplayItem>();
-                dplvaList.Add(new ComboBoxDisplayItem() { ItemValue = 0, ItemDisplayText = "Våbenhus" });
-                dplvaList.Add(new ComboBoxDisplayItem() { ItemValue = 1, ItemDisplayText = "Tårn" });
+            List<ComboBoxDisplayItem> displayValgList = new List<ComboBoxDisplayItem>();
+                displayValgList.Add(new ComboBoxDisplayItem() { ItemValue = 0, ItemDisplayText = "Våbenhus" });
+                displayValgList.Add(new ComboBoxDisplayItem() { ItemValue = 1, ItemDisplayText = "Tårn" });
             
-            data.DisplayValgList = dplvaList;
+            data.DisplayValgList = displayValgList;
         }
 
         public void FireSaveChangesPasswordAction(object obj)
@@ -252,11 +252,11 @@ namespace Mivivel.Shared.Mvvm.Models
         public void PopulateStatusData(StatusData statusData)
         {
             var data = statusData;
-            List<ComboBoxDisplayItem> aabenhBoolvalue = new List<ComboBoxDisplayItem>();
-            aabenhBoolvalue.Add(new ComboBoxDisplayItem() { ItemValue = 0, ItemDisplayText = "OFF" });
-            aabenhBoolvalue.Add(new ComboBoxDisplayItem() { ItemValue = 1, ItemDisplayText = "Lav" });
-            aabenhBoolvalue.Add(new ComboBoxDisplayItem() { ItemValue = 2, ItemDisplayText = "Høj" });
-            data.StatusAnlægList = aabenhBoolvalue;
+            List<ComboBoxDisplayItem> anlægList = new List<ComboBoxDisplayItem>();
+            anlægList.Add(new ComboBoxDisplayItem() { ItemValue = 0, ItemDisplayText = "OFF" });
+            anlægList.Add(new ComboBoxDisplayItem() { ItemValue = 1, ItemDisplayText = "Lav" });
+            anlægList.Add(new ComboBoxDisplayItem() { ItemValue = 2, ItemDisplayText = "Høj" });
+            data.StatusAnlægList = anlægList;
             data.StatusGrundvarmeList = new List<ComboBoxDisplayItem>() {
                 new ComboBoxDisplayItem() { ItemValue = 0, ItemDisplayText = "OFF" },
                 new ComboBoxDisplayItem() { ItemValue = 1, ItemDisplayText = "ON" }
@@ -334,20 +334,20 @@ namespace Mivivel.Shared.Mvvm.Models
 
             // Split into disabled timers and active timers.
             var disabledTimerItems = TimerItems.Where(x => x.DisplayState == false).ToList();
-            var tackledTimerItems = TimerItems.Where(x => x.DisplayState == true).ToList();
+            var activeTimerItems = TimerItems.Where(x => x.DisplayState == true).ToList();
 
             // order active timers
-            var orderedTackledTimerItems = tackledTimerItems.OrderBy(x => x.TimerStartDateTime).ToList(); // OrderBy set rising
+            var orderedActiveTimerItems = activeTimerItems.OrderBy(x => x.TimerStartDateTime).ToList(); // OrderBy set rising
 
             // generate timers hash
-            string hash = String.Format("{0}*{1}", CreateHashString(disabledTimerItems), CreateHashString(orderedTackledTimerItems));
+            string hash = String.Format("{0}*{1}", CreateHashString(disabledTimerItems), CreateHashString(orderedActiveTimerItems));
             if (this.timerHash != hash)
             {
                 timerHash = hash;
 
                 TimerItems.Clear();
                 // populate timerItem list
-                foreach (var val in orderedTackledTimerItems)
+                foreach (var val in orderedActiveTimerItems)
                     this.TimerItems.Add(val); // Valid timers
                 foreach (var val in disabledTimerItems)
                     this.TimerItems.Add(val); // Invalid timers

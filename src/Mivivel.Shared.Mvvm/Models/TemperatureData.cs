@@ -26,10 +26,10 @@ namespace Mivivel.Shared.Mvvm.Models
         private string aktuelKor;
         private string aktuelOrgel;
         private string aktuelVåbenhus;
-        private string akuelPlanovne;
+        private string aktuelPlanovne;
         private string aktuelUde;
         private string aktuelLuftFugtighed;
-        private string realtivFugtighedUde;
+        private string relativFugtighedUde;
 
         public ICommand SaveChangesCommand
         {
@@ -231,13 +231,13 @@ namespace Mivivel.Shared.Mvvm.Models
             }
         }
 
-        public string AkuelPlanovne
+        public string AktuelPlanovne
         {
-            get { return akuelPlanovne; }
+            get { return aktuelPlanovne; }
             set
             {
-                akuelPlanovne = value;
-                OnPropertyChanged("AkuelPlanovne");
+                aktuelPlanovne = value;
+                OnPropertyChanged("AktuelPlanovne");
             }
         }
 
@@ -261,13 +261,13 @@ namespace Mivivel.Shared.Mvvm.Models
             }
         }
 
-        public string RealtivFugtighedUde
+        public string RelativFugtighedUde
         {
-            get { return realtivFugtighedUde; }
+            get { return relativFugtighedUde; }
             set
             {
-                realtivFugtighedUde = value;
-                OnPropertyChanged("RealtivFugtighedUde");
+                relativFugtighedUde = value;
+                OnPropertyChanged("RelativFugtighedUde");
             }
         }
 

@@ -74,7 +74,7 @@ namespace Mivivel.Windows.Client.Communication
         byte VentilationEnabled { get; }
         byte DisplaySelection { get; }
         byte ControllerVersion { get; }
-        byte ControllerRevivsion { get; }
+        byte ControllerRevision { get; }
         byte ControllerServices { get; }
         byte ControllerBase { get; }
         byte ControllerProtocolControllerDisplay { get; }

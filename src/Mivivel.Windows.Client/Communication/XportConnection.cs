@@ -264,7 +264,7 @@ namespace Mivivel.Windows.Client.Communication
         public byte VentilationEnabled { get; set; }
         public byte DisplaySelection { get; set; }
         public byte ControllerVersion { get; set; }
-        public byte ControllerRevivsion { get; set; }
+        public byte ControllerRevision { get; set; }
         public byte ControllerServices { get; set; }
         public byte ControllerBase { get; set; }
         public byte ControllerProtocolControllerDisplay { get; set; }
@@ -718,7 +718,7 @@ namespace Mivivel.Windows.Client.Communication
                                 }
                                 else if (command == 0xCC)
                                 {
-                                    //KoĚder
+                                    //Adgangskoder
                                     if (responseArray[(byte)cmd][0] == 0x01)
                                     {
                                         return;
@@ -811,7 +811,7 @@ namespace Mivivel.Windows.Client.Communication
                                         this.DisplaySelection = result.DisplaySelection;
                                                     this.ControllerType = result.ControllerType;
                                                     this.ControllerVersion = result.ControllerVersion;
-                                                    this.ControllerRevivsion = result.ControllerRevision;
+                                                    this.ControllerRevision = result.ControllerRevision;
                                                     this.ControllerServices = result.ControllerServices;
                                                     this.ControllerBase = result.ControllerBase;
                                                     this.ControllerProtocolControllerDisplay = result.ControllerProtocolControllerDisplay;
@@ -900,9 +900,9 @@ namespace Mivivel.Windows.Client.Communication
             {
                 writeCommandsCompleted[cmd] = true;
 
-                var zeroIfLessThanTwo = writeCommandsCompleted.Where(x => x.Value == false);
+                var notCompleted = writeCommandsCompleted.Where(x => x.Value == false);
 
-                if (!zeroIfLessThanTwo.Any())
+                if (!notCompleted.Any())
                 {
                     writeCommandsCompleted.Clear();
                 }

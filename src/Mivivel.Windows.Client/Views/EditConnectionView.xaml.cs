@@ -145,10 +145,10 @@ namespace Mivivel.Windows.Client.Views
 
             if (isNotValid) return;
 
-            var command = string.Join(",", entries);
+            var ipAddressList = string.Join(",", entries);
 
 
-            Mivivel.Windows.Client.Properties.Settings.Default.IpAddressList = command;
+            Mivivel.Windows.Client.Properties.Settings.Default.IpAddressList = ipAddressList;
             Mivivel.Windows.Client.Properties.Settings.Default.Save();
 
             BackToConnectView(this, new EventArgs());

@@ -240,7 +240,7 @@ namespace Mivivel.Windows.Client.Views
 			xportConnection.Temperatur += (sender, args) => this.Dispatcher.Invoke(() => {
 					                                                                       if (xportConnection.InterfaceVersion <= 15)
 					                                                                       {
-						                                                                       ViewModel.TemperatureData.AkuelPlanovne = HasSensorErrorOrShowCurrentValue(xportConnection.TemperaturPlanovne);
+						                                                                       ViewModel.TemperatureData.AktuelPlanovne = HasSensorErrorOrShowCurrentValue(xportConnection.TemperaturPlanovne);
 						                                                                       ViewModel.TemperatureData.AktuelSkib = HasSensorErrorOrShowCurrentValue(xportConnection.TemperaturSkib);
 						                                                                       ViewModel.TemperatureData.AktuelKor = HasSensorErrorOrShowCurrentValue(xportConnection.TemperaturKor);
 						                                                                       ViewModel.TemperatureData.AktuelOrgel = HasSensorErrorOrShowCurrentValue(xportConnection.TemperaturOrgel);
@@ -248,13 +248,13 @@ namespace Mivivel.Windows.Client.Views
 					                                                                       }
 					                                                                       else
 					                                                                       {
-						                                                                       ViewModel.TemperatureData.AkuelPlanovne = HasSensorErrorOrShowCurrentValue(xportConnection.TemperaturPlanovneSigned);
+						                                                                       ViewModel.TemperatureData.AktuelPlanovne = HasSensorErrorOrShowCurrentValue(xportConnection.TemperaturPlanovneSigned);
 						                                                                       ViewModel.TemperatureData.AktuelSkib = HasSensorErrorOrShowCurrentValue(xportConnection.TemperaturSkibSigned);
 						                                                                       ViewModel.TemperatureData.AktuelKor = HasSensorErrorOrShowCurrentValue(xportConnection.TemperaturKorSigned);
 						                                                                       ViewModel.TemperatureData.AktuelOrgel = HasSensorErrorOrShowCurrentValue(xportConnection.TemperaturOrgelSigned);
 						                                                                       ViewModel.TemperatureData.AktuelVåbenhus = HasSensorErrorOrShowCurrentValue(xportConnection.TemperaturVåbenhusSigned);
 						                                                                       ViewModel.TemperatureData.AktuelUde = ViewModel.ConfigurationData.IsVentilationEnabled ? HasSensorErrorOrShowCurrentValue(xportConnection.TemperaturUdeSigned) : "";
-						                                                                       ViewModel.TemperatureData.RealtivFugtighedUde = ViewModel.ConfigurationData.IsVentilationEnabled ? xportConnection.RelativFugtighedUde.UnsignedByteToSignedByte().ToString(CultureInfo.InvariantCulture) : "";
+						                                                                       ViewModel.TemperatureData.RelativFugtighedUde = ViewModel.ConfigurationData.IsVentilationEnabled ? xportConnection.RelativFugtighedUde.UnsignedByteToSignedByte().ToString(CultureInfo.InvariantCulture) : "";
 					                                                                       }
 
 					                                                                       if (temperaturEditing == false)
@@ -288,7 +288,7 @@ namespace Mivivel.Windows.Client.Views
 					                                                                   }
 
 					                                                                   string heatTypeDescription = "";
-					                                                                   var GrundvarmeAktivt = xportConnection.SystemMode.IsBitTrue(4);
+					                                                                   var grundvarmeAktivt = xportConnection.SystemMode.IsBitTrue(4);
 					                                                                   if (!xportConnection.SystemMode.IsBitTrue(0)
 						                                                                   && !xportConnection.SystemMode.IsBitTrue(1)
 						                                                                   && !xportConnection.SystemMode.IsBitTrue(2))
@@ -300,7 +300,7 @@ namespace Mivivel.Windows.Client.Views
 						                                                                            && !xportConnection.SystemMode.IsBitTrue(2))
 					                                                                   {
 						                                                                   heatTypeDescription = "Grundvarme";
-						                                                                   if (GrundvarmeAktivt)
+						                                                                   if (grundvarmeAktivt)
 							                                                                   heatTypeDescription += " Aktiv";
 					                                                                   }
 					                                                                   else if (!xportConnection.SystemMode.IsBitTrue(0)
@@ -326,7 +326,7 @@ namespace Mivivel.Windows.Client.Views
 						                                                                            && xportConnection.SystemMode.IsBitTrue(2))
 					                                                                   {
 						                                                                   heatTypeDescription = "Udluftning";
-						                                                                   if (GrundvarmeAktivt)
+						                                                                   if (grundvarmeAktivt)
 							                                                                   heatTypeDescription += " Aktiv";
 					                                                                   }
 
@@ -374,7 +374,7 @@ namespace Mivivel.Windows.Client.Views
 					                                                                   return;
 				                                                                   }
 
-				                                                                   foreach (TimerData timer in GetTimerDataInNaturalOrdedList())
+				                                                                   foreach (TimerData timer in GetTimerDataInNaturalOrderedList())
 				                                                                   {
 					                                                                   Log.DebugFormat("xportConnection.Timers: {0} {1} {2}", timer.Id, timer.Data.ToHexString(), timer.Data.Length);
 					                                                                   ViewModel.TimerItems.Single(x => x.Id == timer.Id).Decode(timer.Data);
@@ -388,7 +388,7 @@ namespace Mivivel.Windows.Client.Views
 					                                                                    if (xportConnection.InterfaceVersion == 16)
 					                                                                    {
 						                                                                    ViewModel.ModuleData.ControllerType = xportConnection.ControllerType;
-						                                                                    ViewModel.ModuleData.ControllerVersionRevision = $"{xportConnection.ControllerVersion:D2}.{xportConnection.ControllerRevivsion:D2}";
+						                                                                    ViewModel.ModuleData.ControllerVersionRevision = $"{xportConnection.ControllerVersion:D2}.{xportConnection.ControllerRevision:D2}";
 						                                                                    ViewModel.ModuleData.ControllerServices = xportConnection.ControllerServices.ToString();
 						                                                                    ViewModel.ModuleData.ControllerBase = xportConnection.ControllerBase.ToString();
 						                                                                    ViewModel.ModuleData.ControllerProtocolControllerDisplay = xportConnection.ControllerProtocolControllerDisplay.ToString();
@@ -828,7 +828,7 @@ namespace Mivivel.Windows.Client.Views
 			ViewModel.SystemTimeData.TimeMinutes = ViewModel.SystemTimeData.TimeMinutesList.Single(x => x.ItemDisplayText == string.Format("{0:D2}", dateTimeNow.Minute));
 		}
 
-		private IEnumerable<TimerData> GetTimerDataInNaturalOrdedList()
+		private IEnumerable<TimerData> GetTimerDataInNaturalOrderedList()
 		{
 			return xportConnection.TimerList.OrderBy(x => x.Id).ToList();
 		}
