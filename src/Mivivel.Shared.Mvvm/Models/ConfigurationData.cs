@@ -1,4 +1,3 @@
-using Mivivel.Shared.Mvvm.Models;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Windows.Input;
@@ -431,8 +430,6 @@ namespace Mivivel.Shared.Mvvm.Models
         }
 
         public List<ComboBoxDisplayItem> DisplayValgList { get; set; }
-
-        private ComboBoxDisplayItem displayValgList;
 
         private ComboBoxDisplayItem selectedDisplayValg;
         public ComboBoxDisplayItem SelectedDisplayValg

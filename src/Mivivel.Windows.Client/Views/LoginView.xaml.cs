@@ -146,10 +146,5 @@ namespace Mivivel.Windows.Client.Views
     {
       tbPassword.Password = "";
     }
-
-    public void Connect(int connectionId, object target)
-    {
-
-    }
   }
 }

@@ -835,10 +835,6 @@ namespace Mivivel.Windows.Client.Views
 
 		#endregion
 
-		public void Connect(int connectionId, object target)
-		{
-		}
-
 		private void DataGridTimerSelectionChanged(object sender, SelectionChangedEventArgs e)
 		{
 			if (e.AddedItems.Count > 0)
