@@ -30,19 +30,19 @@ namespace Mivivel.Shared.Parser
         {
             switch (cmd)
             {
-                case (byte)100:
+                case 100:
                     return Create100(values);
-                case (byte)101:
+                case 101:
                     return Create101(values);
-                case (byte)102:
+                case 102:
                     return Create102(values);
-                case (byte)103:
+                case 103:
                     return Create103(values);
-                case (byte)104:
+                case 104:
                     return Create104(values);
-                case (byte)105:
+                case 105:
                     return Create105(values);
-                case (byte)106:
+                case 106:
                     return Create106(values);
                 default:
                     throw new Exception("build");

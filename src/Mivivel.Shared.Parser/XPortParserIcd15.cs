@@ -54,7 +54,7 @@ namespace Mivivel.Shared.Parser
 
         private static byte[] Create100(XportCreatableValuesDto values)
         {
-            var arr = new[]
+            return new[]
             {
                 (byte) 0x01,
                 Convert(values.TermostatSkib100),
@@ -63,8 +63,6 @@ namespace Mivivel.Shared.Parser
                 Convert(values.TermostatVåbenhus100),
                 Convert(values.TermostatGrundvarme100)
             };
-
-            return arr;
         }
 
         private static byte[] Create101(XportCreatableValuesDto values)
@@ -78,17 +76,12 @@ namespace Mivivel.Shared.Parser
             var dt = values.SelectedDate101;
             if (dt != null)
             {
-                var value = dt.Value;
-                tidMånedsdag = (byte) value.Day;
-                var value1 = dt.Value;
-                tidMåned = (byte) ((byte) value1.Month - 1);
-                var value2 = dt.Value;
-                tidÅr = (byte) (value2.Year + 100 - 2000);
+                tidMånedsdag = (byte) dt.Value.Day;
+                tidMåned = (byte) (dt.Value.Month - 1);
+                tidÅr = (byte) (dt.Value.Year + 100 - 2000);
             }
 
-            var buf = new[] {(byte) 0x01, tidMinutter, tidTimer, tidMånedsdag, tidMåned, tidÅr};
-
-            return buf;
+            return new[] {(byte) 0x01, tidMinutter, tidTimer, tidMånedsdag, tidMåned, tidÅr};
         }
 
         private static byte[] Create102(XportCreatableValuesDto values)
@@ -98,7 +91,7 @@ namespace Mivivel.Shared.Parser
 
         private static byte[] Create103(XportCreatableValuesDto values)
         {
-            var retList = new List<byte> {(byte) 0x01};
+            var retList = new List<byte> {0x01};
             var list = values.TimerEntries
                 .OrderBy(x => x.Id)
                 .Take(5)
@@ -134,7 +127,7 @@ namespace Mivivel.Shared.Parser
                     .Take(12)
                     .ToArray();
 
-            var list = new List<byte> {(byte) 0x01};
+            var list = new List<byte> {0x01};
             var paddedSysAdmin = new byte[12];
             paddedSysAdmin.ZeroWith(0x2A);
             Array.Copy(passwordSysAdmin, paddedSysAdmin, passwordSysAdmin.Length);
@@ -171,7 +164,7 @@ namespace Mivivel.Shared.Parser
             padded.ZeroWith(42);
             Array.Copy(kirkenavn, padded, kirkenavn.Length);
 
-            var list = new List<byte> {(byte) 0x01};
+            var list = new List<byte> {0x01};
             list.AddRange(padded);
             list.Add(values.HeatingTime);
             list.Add(values.BufferTime);
@@ -185,7 +178,7 @@ namespace Mivivel.Shared.Parser
 
         private static byte[] Create106(XportCreatableValuesDto values)
         {
-            var retList = new List<byte> {(byte) 0x01};
+            var retList = new List<byte> {0x01};
             var list = values.TimerEntries
                 .OrderBy(x => x.Id)
                 .Skip(5)

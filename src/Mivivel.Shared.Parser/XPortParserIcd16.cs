@@ -82,7 +82,7 @@ namespace Mivivel.Shared.Parser
             var retarr = new byte[2];
 
             retarr[0] = 0x01;
-            retarr[1] = (byte)values.StatusByte102;
+            retarr[1] = values.StatusByte102;
             return retarr;
         }
 

@@ -85,9 +85,8 @@ namespace Mivivel.Shared.Validation
 			if (value == null)
 				return new ValueValidationResult(true, "");
 
-			var str = value.ToString();
 			int temp = 0;
-			Int32.TryParse(str, out temp);
+			Int32.TryParse(value, out temp);
 
 			if (temp < 1 || temp > max)
 			{

@@ -47,7 +47,6 @@ namespace Mivivel.Shared.Mvvm.Models
         {
             bool state = !validationErrors.Any();
             this.CanSave.IsEnabled = state;
-            var val = this.CanSave.IsEnabled;
         }
 
         public List<string> ValidationErrors
@@ -185,12 +184,11 @@ namespace Mivivel.Shared.Mvvm.Models
 
         private void PopulateConfigurationData(ConfigurationData configurationData)
         {
-            var data = configurationData;
             List<ComboBoxDisplayItem> displayValgList = new List<ComboBoxDisplayItem>();
                 displayValgList.Add(new ComboBoxDisplayItem() { ItemValue = 0, ItemDisplayText = "Våbenhus" });
                 displayValgList.Add(new ComboBoxDisplayItem() { ItemValue = 1, ItemDisplayText = "Tårn" });
             
-            data.DisplayValgList = displayValgList;
+            configurationData.DisplayValgList = displayValgList;
         }
 
         public void FireSaveChangesPasswordAction(object obj)
@@ -251,21 +249,20 @@ namespace Mivivel.Shared.Mvvm.Models
 
         public void PopulateStatusData(StatusData statusData)
         {
-            var data = statusData;
             List<ComboBoxDisplayItem> anlægList = new List<ComboBoxDisplayItem>();
             anlægList.Add(new ComboBoxDisplayItem() { ItemValue = 0, ItemDisplayText = "OFF" });
             anlægList.Add(new ComboBoxDisplayItem() { ItemValue = 1, ItemDisplayText = "Lav" });
             anlægList.Add(new ComboBoxDisplayItem() { ItemValue = 2, ItemDisplayText = "Høj" });
-            data.StatusAnlægList = anlægList;
-            data.StatusGrundvarmeList = new List<ComboBoxDisplayItem>() {
+            statusData.StatusAnlægList = anlægList;
+            statusData.StatusGrundvarmeList = new List<ComboBoxDisplayItem>() {
                 new ComboBoxDisplayItem() { ItemValue = 0, ItemDisplayText = "OFF" },
                 new ComboBoxDisplayItem() { ItemValue = 1, ItemDisplayText = "ON" }
             };
-            data.StatusOrgelvarmeList = new List<ComboBoxDisplayItem>() {
+            statusData.StatusOrgelvarmeList = new List<ComboBoxDisplayItem>() {
                 new ComboBoxDisplayItem() { ItemValue = 0, ItemDisplayText = "OFF" },
                 new ComboBoxDisplayItem() { ItemValue = 1, ItemDisplayText = "ON" }
             };
-            data.StatusUdluftningList = new List<ComboBoxDisplayItem>() {
+            statusData.StatusUdluftningList = new List<ComboBoxDisplayItem>() {
                 new ComboBoxDisplayItem() { ItemValue = 0, ItemDisplayText = "OFF" },
                 new ComboBoxDisplayItem() { ItemValue = 1, ItemDisplayText = "ON" }
             };

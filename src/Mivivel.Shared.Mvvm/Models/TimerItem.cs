@@ -247,7 +247,7 @@ namespace Mivivel.Shared.Mvvm.Models
 
         public byte[] Encode()
         {
-            var intervalTimerArr = new[]
+            return new[]
             {
                 EncodeState(),
                 EncodeStartTime(),
@@ -258,9 +258,6 @@ namespace Mivivel.Shared.Mvvm.Models
                 EncodeMonth(),
                 EncodeYear()
             };
-
-
-            return intervalTimerArr;
         }
 
         public void Decode(byte[] arr)

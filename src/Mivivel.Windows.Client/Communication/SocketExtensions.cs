@@ -48,8 +48,8 @@ namespace Mivivel.Windows.Client.Communication
             byte[] inOptionValues = new byte[size * 3];
 
             BitConverter.GetBytes((uint)(on ? 1 : 0)).CopyTo(inOptionValues, 0);
-            BitConverter.GetBytes((uint)time).CopyTo(inOptionValues, size);
-            BitConverter.GetBytes((uint)interval).CopyTo(inOptionValues, size * 2);
+            BitConverter.GetBytes(time).CopyTo(inOptionValues, size);
+            BitConverter.GetBytes(interval).CopyTo(inOptionValues, size * 2);
 
             // write SIO_VALS to Socket IOControl
             socket.IOControl(IOControlCode.KeepAliveValues, inOptionValues, null);

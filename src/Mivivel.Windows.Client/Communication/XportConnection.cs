@@ -529,11 +529,11 @@ namespace Mivivel.Windows.Client.Communication
                     case 0x00:
                         Send(new List<byte>
                                  {
-                                     0x02,
+                                     StartOfFrame,
                                      0x00,
                                      0x00,
                                      0x00,
-                                     0x03,
+                                     EndOfFrame,
                                  }.ToArray());
                         break;
                     case 0x01:

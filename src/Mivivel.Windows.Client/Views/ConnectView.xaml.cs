@@ -98,7 +98,7 @@ namespace Mivivel.Windows.Client.Views
         // ReSharper disable once SwitchStatementMissingSomeCases
         switch (socketException.ErrorCode)
         {
-          case 10061:  // No connection could be made because the target machine actively refused it 
+          case (int)SocketError.ConnectionRefused:  // No connection could be made because the target machine actively refused it 
             MessageBox.Show("Det lader ikke til der er nogen server bag ved denne ip-adressse", "Ingen server fundet");
             Set(true);
             break;

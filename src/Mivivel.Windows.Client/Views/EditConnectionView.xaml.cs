@@ -31,7 +31,7 @@ namespace Mivivel.Windows.Client.Views
             try
             {
 
-                var arrayOfEntries = Mivivel.Windows.Client.Properties.Settings.Default.IpAddressList.Split(',').ToArray();
+                var arrayOfEntries = Mivivel.Windows.Client.Properties.Settings.Default.IpAddressList.Split(',');
 
                 for (var i = 0; i < arrayOfEntries.Length; i++)
                 {

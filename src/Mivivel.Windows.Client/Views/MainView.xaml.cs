@@ -273,7 +273,7 @@ namespace Mivivel.Windows.Client.Views
 				                                                                {
 					                                                                return;
 				                                                                }
-				                                                                var time = new DateTime((int)xportConnection.TidÅr - 100 + 2000, (int)xportConnection.TidMåned + 1, (int)xportConnection.TidMånedsdag, (int)xportConnection.TidTimer, (int)xportConnection.TidMinutter, 0);
+				                                                                var time = new DateTime(xportConnection.TidÅr - 100 + 2000, xportConnection.TidMåned + 1, xportConnection.TidMånedsdag, xportConnection.TidTimer, xportConnection.TidMinutter, 0);
 				                                                                ViewModel.SystemTimeData.Date = time;
 				                                                                ViewModel.SystemTimeData.TimeHour = ViewModel.SystemTimeData.TimeHourList.Single(x => x.ItemDisplayText == string.Format("{0:00}", xportConnection.TidTimer));
 				                                                                ViewModel.SystemTimeData.TimeMinutes = ViewModel.SystemTimeData.TimeMinutesList.Single(x => x.ItemDisplayText == string.Format("{0:00}", xportConnection.TidMinutter));
@@ -418,7 +418,7 @@ namespace Mivivel.Windows.Client.Views
 		void SetDateRange(DatePicker dp)
 		{
 			dp.DisplayDateStart = new DateTime(2000, 01, 01);
-			dp.DisplayDateEnd = new DateTime(2037, 11, 30, 11, 59, 59);
+			dp.DisplayDateEnd = MvvmStaticData.MaximumTime;
 			dp.SelectedDate = dp.DisplayDateStart;
 		}
 
@@ -657,8 +657,7 @@ namespace Mivivel.Windows.Client.Views
 			var dto = new XportCreatableValuesDto();
 			try
 			{
-				List<TimerData> temp = ViewModel.TimerItems.OrderBy(x => x.Id).ToList().ToTimerDataList();
-				dto.TimerEntries = temp;
+				dto.TimerEntries = ViewModel.TimerItems.OrderBy(x => x.Id).ToList().ToTimerDataList();
 
 				var commands = new Dictionary<byte, byte[]>()
 				               {
