@@ -25,7 +25,7 @@ namespace Mivivel.Shared.Extensions
             b &= (byte)~mask;
         }
 
-        public static int UnsignedByteToSignedByte(this byte b)
+        public static int UnsignedByteToInt(this byte b)
         {
             return (int) b & 0xff;
         }

@@ -254,7 +254,7 @@ namespace Mivivel.Windows.Client.Views
 						                                                                       ViewModel.TemperatureData.AktuelOrgel = HasSensorErrorOrShowCurrentValue(xportConnection.TemperaturOrgelSigned);
 						                                                                       ViewModel.TemperatureData.AktuelVåbenhus = HasSensorErrorOrShowCurrentValue(xportConnection.TemperaturVåbenhusSigned);
 						                                                                       ViewModel.TemperatureData.AktuelUde = ViewModel.ConfigurationData.IsVentilationEnabled ? HasSensorErrorOrShowCurrentValue(xportConnection.TemperaturUdeSigned) : "";
-						                                                                       ViewModel.TemperatureData.RelativFugtighedUde = ViewModel.ConfigurationData.IsVentilationEnabled ? xportConnection.RelativFugtighedUde.UnsignedByteToSignedByte().ToString(CultureInfo.InvariantCulture) : "";
+						                                                                       ViewModel.TemperatureData.RelativFugtighedUde = ViewModel.ConfigurationData.IsVentilationEnabled ? xportConnection.RelativFugtighedUde.UnsignedByteToInt().ToString(CultureInfo.InvariantCulture) : "";
 					                                                                       }
 
 					                                                                       if (temperaturEditing == false)
@@ -266,7 +266,7 @@ namespace Mivivel.Windows.Client.Views
 						                                                                       ViewModel.TemperatureData.TermostatVåbenhus = ViewModel.TemperatureData.TermostatVåbenhusList.Single(x => x.ItemDisplayText == FormatTemperatureByteToString(xportConnection.TermostatVåbenhus));
 					                                                                       }
 
-					                                                                       ViewModel.TemperatureData.AktuelLuftFugtighed = xportConnection.Fugtighed.UnsignedByteToSignedByte().ToString(CultureInfo.InvariantCulture);
+					                                                                       ViewModel.TemperatureData.AktuelLuftFugtighed = xportConnection.Fugtighed.UnsignedByteToInt().ToString(CultureInfo.InvariantCulture);
 			                                                                       });
 			xportConnection.Tid += (sender, args) => this.Dispatcher.Invoke(() => {
 				                                                                if (tidEditing == true)
@@ -550,8 +550,8 @@ namespace Mivivel.Windows.Client.Views
 
 		private double ConvertToTemperature(byte b)
 		{
-			var signed = b.UnsignedByteToSignedByte();
-			return ((double)signed) / 10;
+			var value = b.UnsignedByteToInt();
+			return ((double)value) / 10;
 		}
 
 		private string HasSensorErrorOrShowCurrentValue(ushort value)
