@@ -55,7 +55,8 @@ namespace Mivivel.Shared.Validation
 
 		private static bool IsAscii(string value)
 		{
-			return CodePage865.GetByteCount(value) == value.Length;
+			var codePage865 = Encoding.GetEncoding(865);
+			return codePage865.GetString(codePage865.GetBytes(value)) == value;
 		}
 
 		public static ValueValidationResult ValidateByteValue0To255Range(string value)

@@ -10,6 +10,7 @@ namespace Mivivel.Tests
         [InlineData("", false, "Blank/tom indtastning ikke tilladt.")]
         [InlineData("abcdefghijklm", false, "For mange karaktere i tekst.")]
         [InlineData("Søren", true, "")]
+        [InlineData("Søren€", false, "Indeholder ulovlige tegn.")]
         public void PasswordRules(string value, bool valid, string message)
         {
             var result = ValueValidation.ValidatePassword(value);
