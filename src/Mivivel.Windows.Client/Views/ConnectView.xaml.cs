@@ -78,7 +78,7 @@ namespace Mivivel.Windows.Client.Views
     {
       if (cbIpAddress.SelectedItem == null)
         return;
-      var selectedAddr = connectionEntries.Single(x => x.Name == cbIpAddress.SelectedItem.ToString()).Addr;
+      var selectedAddr = connectionEntries[cbIpAddress.SelectedIndex].Addr;
       var ipAddr = selectedAddr.Split(':')[0];
       var port = selectedAddr.Split(':').Skip(1).FirstOrDefault();
       ushort portNumber;

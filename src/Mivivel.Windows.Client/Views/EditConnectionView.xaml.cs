@@ -35,6 +35,9 @@ namespace Mivivel.Windows.Client.Views
 
                 for (var i = 0; i < arrayOfEntries.Length; i++)
                 {
+                    if (!arrayOfEntries[i].Contains("="))
+                        continue;
+
                     if (i == 0)
                     {
                         tbEntry1Name.Text = arrayOfEntries[i].Split('=')[0];
@@ -106,7 +109,6 @@ namespace Mivivel.Windows.Client.Views
                 else
                 {
                     tbEntry2Address.Background = new SolidColorBrush(System.Windows.Media.Colors.White);
-                    isNotValid = false;
                 }
             }
 
@@ -122,7 +124,6 @@ namespace Mivivel.Windows.Client.Views
                 else
                 {
                     tbEntry3Address.Background = new SolidColorBrush(System.Windows.Media.Colors.White);
-                    isNotValid = false;
                 }
 
             }
@@ -139,7 +140,6 @@ namespace Mivivel.Windows.Client.Views
                 else
                 {
                     tbEntry4Address.Background = new SolidColorBrush(System.Windows.Media.Colors.White);
-                    isNotValid = false;
                 }
             }
 

@@ -670,6 +670,7 @@ namespace Mivivel.Windows.Client.Views
 			catch (Exception e)
 			{
 				Log.Debug(e);
+				MessageBox.Show("Timerne blev ikke gemt: " + e.Message, "Fejl");
 			}
 		}
 
