@@ -154,8 +154,7 @@ namespace Mivivel.Shared.Parser
 
         private static byte Convert(string value)
         {
-            double result;
-            double.TryParse(value.Replace(",", "."), NumberStyles.AllowDecimalPoint, CultureInfo.InvariantCulture, out result);
+            var result = double.Parse(value.Replace(",", "."), NumberStyles.AllowDecimalPoint, CultureInfo.InvariantCulture);
             return byte.Parse((result*10).ToString(CultureInfo.InvariantCulture));
         }
 
@@ -260,10 +259,10 @@ namespace Mivivel.Shared.Parser
         {
             return new XportParsableValuesDto
             {
-                PasswordSysAdmin = CodePage865.Decode(arr, 0, 12).Replace("*", "").TrimEnd(),
-                PasswordAdmin = CodePage865.Decode(arr, 12, 12).Replace("*", "").TrimEnd(),
-                PasswordOrganist = CodePage865.Decode(arr, 24, 12).Replace("*", "").TrimEnd(),
-                PasswordGæst = CodePage865.Decode(arr, 36, 12).Replace("*", "").TrimEnd(),
+                PasswordSysAdmin = CodePage865.Decode(arr, 0, 12).TrimEnd('*').TrimEnd(),
+                PasswordAdmin = CodePage865.Decode(arr, 12, 12).TrimEnd('*').TrimEnd(),
+                PasswordOrganist = CodePage865.Decode(arr, 24, 12).TrimEnd('*').TrimEnd(),
+                PasswordGæst = CodePage865.Decode(arr, 36, 12).TrimEnd('*').TrimEnd(),
             };
         }
 

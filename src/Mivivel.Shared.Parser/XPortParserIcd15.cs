@@ -191,8 +191,7 @@ namespace Mivivel.Shared.Parser
 
         private static byte Convert(string value)
         {
-            double n;
-            double.TryParse(value.Replace(",", "."), NumberStyles.AllowDecimalPoint, CultureInfo.InvariantCulture, out n);
+            var n = double.Parse(value.Replace(",", "."), NumberStyles.AllowDecimalPoint, CultureInfo.InvariantCulture);
             return byte.Parse((n*10).ToString(CultureInfo.InvariantCulture));
         }
 
@@ -299,11 +298,11 @@ namespace Mivivel.Shared.Parser
         {
             return new XportParsableValuesDto
             {
-                PasswordSysAdmin = CodePage865.Decode(arr, 0, 12).Replace("*", "").TrimEnd(), // 12
-                PasswordAdmin = CodePage865.Decode(arr, 12, 12).Replace("*", "").TrimEnd(), // 12
-                PasswordOrganist = CodePage865.Decode(arr, 24, 12).Replace("*", "").TrimEnd(),
+                PasswordSysAdmin = CodePage865.Decode(arr, 0, 12).TrimEnd('*').TrimEnd(), // 12
+                PasswordAdmin = CodePage865.Decode(arr, 12, 12).TrimEnd('*').TrimEnd(), // 12
+                PasswordOrganist = CodePage865.Decode(arr, 24, 12).TrimEnd('*').TrimEnd(),
                 // 12
-                PasswordGæst = CodePage865.Decode(arr, 36, 12).Replace("*", "").TrimEnd() // 12
+                PasswordGæst = CodePage865.Decode(arr, 36, 12).TrimEnd('*').TrimEnd() // 12
             };
         }
 

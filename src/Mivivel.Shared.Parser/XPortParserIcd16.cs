@@ -172,11 +172,10 @@ namespace Mivivel.Shared.Parser
 
         private static byte Convert(string value)
         {
-            double.TryParse(
+            var dbl = double.Parse(
                 value.Replace(",", "."),
                 NumberStyles.AllowDecimalPoint,
-                CultureInfo.InvariantCulture,
-                out var dbl);
+                CultureInfo.InvariantCulture);
 
             return byte.Parse((dbl*10).ToString(CultureInfo.InvariantCulture));
         }
@@ -360,10 +359,10 @@ namespace Mivivel.Shared.Parser
         {
             return new XportParsableValuesDto
             {
-                PasswordSysAdmin = CodePage865.Decode(arr, 0, 12).Replace("*", "").TrimEnd(),
-                PasswordAdmin = CodePage865.Decode(arr, 12, 12).Replace("*", "").TrimEnd(),
-                PasswordOrganist = CodePage865.Decode(arr, 24, 12).Replace("*", "").TrimEnd(),
-                PasswordGæst = CodePage865.Decode(arr, 36, 12).Replace("*", "").TrimEnd(),
+                PasswordSysAdmin = CodePage865.Decode(arr, 0, 12).TrimEnd('*').TrimEnd(),
+                PasswordAdmin = CodePage865.Decode(arr, 12, 12).TrimEnd('*').TrimEnd(),
+                PasswordOrganist = CodePage865.Decode(arr, 24, 12).TrimEnd('*').TrimEnd(),
+                PasswordGæst = CodePage865.Decode(arr, 36, 12).TrimEnd('*').TrimEnd(),
             };
         }
 

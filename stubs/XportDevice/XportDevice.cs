@@ -264,7 +264,7 @@ namespace XportDevice
                     break;
                 case 104:
                     for (var i = 0; i < 4; i++)
-                        Passwords[i] = CodePage865.GetString(data, 1 + 12 * i, 12).Replace("*", "");
+                        Passwords[i] = CodePage865.GetString(data, 1 + 12 * i, 12).TrimEnd('*');
                     break;
                 case 105:
                     ChurchName = Unpadded(data, 1, 24);

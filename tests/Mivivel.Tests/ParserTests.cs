@@ -88,8 +88,8 @@ namespace Mivivel.Tests
             var time = Parse(icd, 201, Bytes(45, 13, 24, 11, 126));
             Assert.Equal(new byte[] { 45, 13, 24, 11, 126 }, new[] { time.TidMinutter, time.TidTimer, time.TidMånedsdag, time.TidMåned, time.TidÅr });
 
-            var passwords = Parse(icd, 204, Concat(Padded("sys", 12), Padded("admin", 12), Padded("orgel", 12), Padded("", 12)));
-            Assert.Equal(new[] { "sys", "admin", "orgel", "" }, new[] { passwords.PasswordSysAdmin, passwords.PasswordAdmin, passwords.PasswordOrganist, passwords.PasswordGæst });
+            var passwords = Parse(icd, 204, Concat(Padded("sys", 12), Padded("admin", 12), Padded("or*gel", 12), Padded("", 12)));
+            Assert.Equal(new[] { "sys", "admin", "or*gel", "" }, new[] { passwords.PasswordSysAdmin, passwords.PasswordAdmin, passwords.PasswordOrganist, passwords.PasswordGæst });
 
             var first = Parse(icd, 203, Enumerable.Range(0, 40).Select(x => (byte)x).ToArray()).TimerDataEntries;
             Assert.Equal(new[] { 0, 1, 2, 3, 4 }, first.Select(x => x.Id));
@@ -178,6 +178,8 @@ namespace Mivivel.Tests
             foreach (var cmd in new byte[] { 100, 101, 102, 103, 104, 106 })
                 Assert.Equal(arrays[cmd].Length, Create(icd, cmd, values).Length);
             Assert.Throws<Exception>(() => Create(icd, 107, values));
+            values.TermostatSkib100 = "";
+            Assert.Throws<FormatException>(() => Create(icd, 100, values));
         }
 
         [Fact]
